@@ -5,7 +5,6 @@ using Nop.Services.Cms;
 using Nop.Services.Common;
 using Nop.Services.Configuration;
 using Nop.Services.Plugins;
-using Nop.Web.Framework.Infrastructure;
 using Nop.Web.Framework.Mvc.Routing;
 using Nop.Services.Localization;
 
@@ -58,7 +57,7 @@ namespace Nop.Plugin.Zalveren.Utilities
         /// <returns>Widget zones</returns>
         public async Task<IList<string>> GetWidgetZonesAsync()
         {
-            var widgetZoneCacheKey = new CacheKey("Zalveren.Utilities.FreeShippingMessageWidgetZones");
+            var widgetZoneCacheKey = new CacheKey("Nop.setting.Zalveren.Utilities.FreeShippingMessageWidgetZones");
 
             //get settings from cache
             var widgetZones = await _cacheManager.GetAsync(widgetZoneCacheKey, async () =>

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Web.Framework.Menu;
 using Nop.Core.Events;
 using Nop.Services.Events;
-using Nop.Services.ExportImport;
 using Nop.Services.Localization;
 using Nop.Services.Security;
 using Nop.Web.Framework.Events;

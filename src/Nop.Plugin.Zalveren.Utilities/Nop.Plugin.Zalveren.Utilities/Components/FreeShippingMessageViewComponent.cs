@@ -5,7 +5,6 @@ using Nop.Plugin.Zalveren.Utilities.Models;
 using Nop.Services.Messages;
 using Nop.Web.Models.ShoppingCart;
 using Nop.Web.Framework.Components;
-using Nop.Core.Domain.Common;
 using Nop.Services.Configuration;
 using Nop.Services.Localization;
 

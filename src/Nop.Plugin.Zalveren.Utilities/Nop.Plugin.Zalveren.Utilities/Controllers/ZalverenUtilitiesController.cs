@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Routing;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
-using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Localization;
 using Nop.Core.Domain.Logging;
@@ -395,6 +394,97 @@ namespace Nop.Plugin.Zalveren.Utilities.Controllers
         .Distinct().ToList();
 
       return productIds;
+    }
+
+    /// <summary>
+    /// Search products
+    /// </summary>
+    /// <returns>A task that represents the asynchronous operation; the task result contains the products</returns>
+    private async Task<IPagedList<Product>> SearchProductsAsync(int pageIndex, int pageSize, IList<int> categoryIds, IList<int> manufacturerIds,
+      int storeId, int vendorId, int warehouseId, ProductType? productType, bool visibleIndividuallyOnly, bool excludeFeaturedProducts,
+      decimal? priceMin, decimal? priceMax, int productTagId, string keywords, bool searchDescriptions, bool searchManufacturerPartNumber,
+      bool searchSku, bool searchProductTags, int languageId, bool showHidden, bool? overridePublished, bool brokenImages, bool noImages, string sku)
+    {
+      var categoryIdList = categoryIds?.Where(id => id > 0).ToList() ?? new List<int>();
+      var manufacturerIdList = manufacturerIds?.Where(id => id > 0).ToList() ?? new List<int>();
+
+      var productsQuery = _productRepository.Table.Where(p => !p.Deleted);
+
+      if (!showHidden)
+        productsQuery = productsQuery.Where(p => p.Published);
+      else if (overridePublished.HasValue)
+        productsQuery = productsQuery.Where(p => p.Published == overridePublished.Value);
+
+      if (storeId > 0)
+        productsQuery = await _storeMappingService.ApplyStoreMapping(productsQuery, storeId);
+
+      if (vendorId > 0)
+        productsQuery = productsQuery.Where(p => p.VendorId == vendorId);
+
+      if (warehouseId > 0)
+        productsQuery = productsQuery.Where(p => p.UseMultipleWarehouses
+          ? _productWarehouseInventoryRepository.Table.Any(pwi => pwi.ProductId == p.Id && pwi.WarehouseId == warehouseId)
+          : p.WarehouseId == warehouseId);
+
+      if (productType.HasValue)
+        productsQuery = productsQuery.Where(p => p.ProductTypeId == (int)productType.Value);
+
+      if (visibleIndividuallyOnly)
+        productsQuery = productsQuery.Where(p => p.VisibleIndividually);
+
+      if (priceMin.HasValue)
+        productsQuery = productsQuery.Where(p => p.Price >= priceMin.Value);
+
+      if (priceMax.HasValue)
+        productsQuery = productsQuery.Where(p => p.Price <= priceMax.Value);
+
+      if (!string.IsNullOrWhiteSpace(keywords))
+      {
+        keywords = keywords.Trim();
+        productsQuery = productsQuery.Where(p => p.Name.Contains(keywords)
+          || (searchDescriptions && ((p.ShortDescription != null && p.ShortDescription.Contains(keywords))
+            || (p.FullDescription != null && p.FullDescription.Contains(keywords))))
+          || (searchManufacturerPartNumber && p.ManufacturerPartNumber == keywords)
+          || (searchSku && (p.Sku == keywords
+            || _productAttributeCombinationRepository.Table.Any(pac => pac.ProductId == p.Id && pac.Sku == keywords)))
+          || (searchProductTags && (from ptm in _productTagMappingRepository.Table
+                                    join pt in _productTagRepository.Table on ptm.ProductTagId equals pt.Id
+                                    where ptm.ProductId == p.Id && pt.Name == keywords
+                                    select pt).Any()));
+      }
+
+      if (categoryIdList.Any())
+        productsQuery = productsQuery.Where(p => _productCategoryRepository.Table.Any(pc => pc.ProductId == p.Id
+          && categoryIdList.Contains(pc.CategoryId) && (!excludeFeaturedProducts || !pc.IsFeaturedProduct)));
+
+      if (manufacturerIdList.Any())
+        productsQuery = productsQuery.Where(p => _productManufacturerRepository.Table.Any(pm => pm.ProductId == p.Id
+          && manufacturerIdList.Contains(pm.ManufacturerId) && (!excludeFeaturedProducts || !pm.IsFeaturedProduct)));
+
+      if (productTagId > 0)
+        productsQuery = productsQuery.Where(p => _productTagMappingRepository.Table.Any(ptm => ptm.ProductId == p.Id && ptm.ProductTagId == productTagId));
+
+      if (brokenImages)
+      {
+        var productIdsWithEmptyPictures = GetProductIdsWithEmptyPictures();
+        productsQuery = productsQuery.Where(p => productIdsWithEmptyPictures.Contains(p.Id));
+      }
+
+      if (noImages)
+      {
+        var productIdsWithNoPictures = GetProductIdsWithNoPictures();
+        productsQuery = productsQuery.Where(p => productIdsWithNoPictures.Contains(p.Id));
+      }
+
+      if (!string.IsNullOrEmpty(sku))
+        productsQuery = productsQuery.Where(p => p.Sku != null && p.Sku.Contains(sku));
+
+      productsQuery = productsQuery.OrderBy(p => p.Name);
+
+      var totalCount = productsQuery.Count();
+      var products = productsQuery.Skip(pageIndex * pageSize).Take(pageSize).ToList();
+
+      return new PagedList<Product>(products, pageIndex, pageSize, totalCount);
     }
 
     #endregion

@@ -75,16 +75,16 @@ namespace Zalveren.Utilities.Tests
         public async Task CartShowsTheFreeShippingMessageInTheSavedZonesFromTheNextView()
         {
             using var shop = new Shop();
-            Assert.Equal("<div class='free-shipping-message'>Spend $14.50 more to qualify for free shipping!</div>",
-                await shop.GetAsync("/cart?zone=order_summary_content_before&prices=20,15.5"));
-            Assert.Contains("Congratulations!", await shop.GetAsync("/cart?zone=ORDER_SUMMARY_CONTENT_BEFORE&prices=20,30"));
-            Assert.Empty(await shop.GetAsync("/cart?zone=order_summary_totals&prices=20"));
+            Task<string> cart(string zone, string prices) => shop.GetAsync($"/cart?zone={zone}&prices={prices}");
+            Assert.Equal("<div class='free-shipping-message'>Spend $14.50 more to qualify for free shipping!</div>", await cart("order_summary_content_before", "20,15.5"));
+            Assert.Contains("Congratulations!", await cart("ORDER_SUMMARY_CONTENT_BEFORE", "20,30"));
+            Assert.Empty(await cart("order_summary_totals", "20"));
             var result = await new FreeShippingMessageViewComponent(new ShippingSettings()).InvokeAsync("order_summary_content_before", "not a cart");
             Assert.Empty(((HtmlContentViewComponentResult)result).EncodedContent.ToString());
 
             await shop.PostAsync("AdvancedSettings", "ConfigureAdvancedSettings", "FreeShippingMessageWidgetZones=order_summary_totals");
-            Assert.Contains("Spend $30.00 more", await shop.GetAsync("/cart?zone=order_summary_totals&prices=20"));
-            Assert.Empty(await shop.GetAsync("/cart?zone=order_summary_content_before&prices=20"));
+            Assert.Contains("Spend $30.00 more", await cart("order_summary_totals", "20"));
+            Assert.Empty(await cart("order_summary_content_before", "20"));
         }
     }
 }

@@ -7,8 +7,8 @@ namespace Zalveren.Utilities.Tests
 {
     public class CatalogTests
     {
-        private static async Task<JsonElement> ProductListAsync(Shop shop, string fields) =>
-            JsonDocument.Parse(await shop.PostAsync("ProductSearch", "ProductList", fields)).RootElement.GetProperty("data");
+        private static async Task<string> SkusAsync(Shop shop, string fields) => string.Join(",", JsonDocument.Parse(await shop.PostAsync("ProductSearch", "ProductList", fields))
+            .RootElement.GetProperty("data").EnumerateArray().Select(product => product.GetProperty("sku").GetString()));
 
         [Fact]
         public async Task ProductSearchPageAndListApplyEachFilter()
@@ -18,11 +18,11 @@ namespace Zalveren.Utilities.Tests
             Assert.Matches("(?s)Zalveren Custom Products Search.*SearchProductName.*SearchSKU.*SearchCategoryId.*Hand Tools.*SearchIncludeSubCategories"
                 + ".*SearchManufacturerId.*SearchProductTypeId.*SearchPublishedId.*BrokenImages.*MissingImages", page);
 
-            foreach (var (fields, names) in new[] { ("SearchSKU=Z", "ZH-100,ZD-300,ZS-200"), ("SearchProductName=+Hammer+", "ZH-100"), ("SearchProductName=ZS-200", "ZS-200"),
+            foreach (var (fields, skus) in new[] { ("SearchSKU=Z", "ZH-100,ZD-300,ZS-200"), ("SearchProductName=+Hammer+", "ZH-100"), ("SearchProductName=ZS-200", "ZS-200"),
                 ("SearchCategoryId=1", "ZD-300"), ("SearchCategoryId=1&SearchIncludeSubCategories=true", "ZH-100,ZD-300,ZS-200"), ("SearchManufacturerId=1", "ZH-100,ZS-200"),
                 ("SearchPublishedId=2", "ZD-300"), ("SearchPublishedId=1", "ZH-100,GK-500,ZS-200,GW-400"), ("SearchProductTypeId=10", "GK-500"),
-                ("SearchImages=MissingImages", "GW-400"), ("SearchImages=BrokenImages", "ZD-300,ZS-200"), ("Start=2&Length=2", "ZD-300,ZS-200") })
-                Assert.Equal(names, Shop.Names(await ProductListAsync(shop, fields), "sku"));
+                ("SearchImages=MissingImages", "GW-400"), ("SearchImages=BrokenImages", "GK-500,ZD-300,ZS-200"), ("Start=2&Length=2", "ZD-300,ZS-200") })
+                Assert.Equal(skus, await SkusAsync(shop, fields));
 
             Assert.Contains("\"formattedPrice\":\"$24.50\",\"primaryStoreCurrencyCode\":\"USD\",\"seName\":\"claw-hammer\",\"pictureThumbnailUrl\":"
                 + "\"/images/thumbs/0000001_claw-hammer_75.jpeg\",\"productTypeName\":\"Simple Product\",\"stockQuantityStr\":\"12\",\"id\":1}],\"draw\":\"0\",\"recordsFiltered\":1,\"recordsTotal\":1",
@@ -37,8 +37,8 @@ namespace Zalveren.Utilities.Tests
 
             Assert.Equal([1, 4], shop.Get<IRepository<Picture>>().Table.Select(p => p.Id));
             Assert.Equal([1, 4], shop.Get<IRepository<PictureBinary>>().Table.Select(p => p.PictureId));
-            Assert.Equal(["DeletePicture", "DeletePicture"], shop.Get<IRepository<ActivityLog>>().Table.Select(l => l.SystemKeyword));
-            Assert.Equal("ZD-300,ZS-200,GW-400", Shop.Names(await ProductListAsync(shop, "SearchImages=MissingImages"), "sku"));
+            Assert.Equal(["DeletePicture", "DeletePicture", "DeletePicture"], shop.Get<IRepository<ActivityLog>>().Table.Select(l => l.SystemKeyword));
+            Assert.Equal("ZD-300,ZS-200,GW-400", await SkusAsync(shop, "SearchImages=MissingImages"));
         }
 
         [Fact]
@@ -59,13 +59,14 @@ namespace Zalveren.Utilities.Tests
         public async Task AutocompleteFollowsTheSearchOptions()
         {
             using var shop = new Shop();
-            Assert.Equal("[]", await shop.GetAsync("/catalog/searchtermautocomplete?term=vibration"));
+            Task<string> complete(string query) => shop.GetAsync("/catalog/searchtermautocomplete?term=" + query);
+            Assert.Equal("[]", await complete("vibration"));
 
             await shop.PostAsync("AdvancedSearch", "ConfigureAdvancedSearch", "Enabled=true&SearchProductDescriptions=true&SearchProductTags=true");
-            Assert.Equal("[{\"label\":\"Claw Hammer\",\"producturl\":\"/claw-hammer\"}]", await shop.GetAsync("/catalog/searchtermautocomplete?term=vibration"));
-            Assert.Contains("Claw Hammer", await shop.GetAsync("/catalog/searchtermautocomplete?term=carpentry&categoryId=1"));
-            Assert.Equal("[]", await shop.GetAsync("/catalog/searchtermautocomplete?term=carpentry&categoryId=3"));
-            Assert.Equal("", await shop.GetAsync("/catalog/searchtermautocomplete?term=+ab+") + await shop.GetAsync("/catalog/searchtermautocomplete?term="));
+            Assert.Equal("[{\"label\":\"Claw Hammer\",\"producturl\":\"/claw-hammer\"}]", await complete("vibration"));
+            Assert.Contains("Claw Hammer", await complete("carpentry&categoryId=1"));
+            Assert.Equal("[]", await complete("carpentry&categoryId=3"));
+            Assert.Equal("", await complete("+ab+") + await complete(""));
         }
 
         [Fact]

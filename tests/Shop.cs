@@ -1,4 +1,3 @@
-using System.Text.Json;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
@@ -8,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Zalveren.Utilities.Tests
 {
     /// <summary>
-    /// The shop as example/ starts it (stand-in host, plug-in, example/store.json), in process, new for each test
+    /// The shop as example/ starts it, in process
     /// </summary>
     public class Shop : WebApplicationFactory<Program>
     {
@@ -28,8 +27,5 @@ namespace Zalveren.Utilities.Tests
                 new StringContent(fields + "&__RequestVerificationToken=" + token, null, "application/x-www-form-urlencoded"));
             return await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
         }
-
-        public static string Names(JsonElement items, string property = "name") =>
-            string.Join(",", items.EnumerateArray().Select(item => item.GetProperty(property).GetString()));
     }
 }

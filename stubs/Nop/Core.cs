@@ -6,15 +6,13 @@ public abstract class BaseEntity { public int Id { get; set; } }
 public interface IPagedList<T> : IList<T> { int PageIndex { get; } int PageSize { get; } int TotalCount { get; } }
 public class PagedList<T>(IList<T> source, int pageIndex, int pageSize, int? totalCount = null) : List<T>(source), IPagedList<T>
 {
-  public int PageIndex => pageIndex;
-  public int PageSize => pageSize;
-  public int TotalCount => totalCount ?? source.Count;
+  public int PageIndex => pageIndex; public int PageSize => pageSize; public int TotalCount => totalCount ?? source.Count;
 }
 public interface IStoreContext { Task<Store> GetCurrentStoreAsync(); Task<int> GetActiveStoreScopeConfigurationAsync(); }
 public interface IWorkContext { Task<Vendor> GetCurrentVendorAsync(); }
 public class StoreContext : IStoreContext, IWorkContext
 {
-  public async Task<Store> GetCurrentStoreAsync() => new() { Id = 1, Name = "Zalveren demo store" };
+  public async Task<Store> GetCurrentStoreAsync() => new() { Id = 1, Name = "Demo store" };
   public async Task<int> GetActiveStoreScopeConfigurationAsync() => 0;
   public async Task<Vendor> GetCurrentVendorAsync() => null;
 }
@@ -146,9 +144,24 @@ public class NopData
 public class Repository<TEntity>(NopData data) : IRepository<TEntity> where TEntity : Core.BaseEntity
 {
   List<TEntity> Rows => data.Get<TEntity>();
-  public IQueryable<TEntity> Table => Rows.ToList().AsQueryable();
+  public IQueryable<TEntity> Table => new DbQuery<TEntity>(Rows.ToList().AsQueryable());
   public void Insert(TEntity entity) => Rows.Add(entity);
   public void Delete(TEntity entity) => Rows.Remove(entity);
+}
+/// compares binary data by value, as a database does
+public class DbQuery<T>(IQueryable<T> rows) : ExpressionVisitor, IOrderedQueryable<T>, IQueryProvider
+{
+  public Type ElementType => typeof(T);
+  public Expression Expression => rows.Expression;
+  public IQueryProvider Provider => this;
+  public IEnumerator<T> GetEnumerator() => rows.GetEnumerator();
+  IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+  public IQueryable CreateQuery(Expression expression) => throw new NotSupportedException();
+  public IQueryable<TElement> CreateQuery<TElement>(Expression expression) => new DbQuery<TElement>(rows.Provider.CreateQuery<TElement>(Visit(expression)));
+  public object Execute(Expression expression) => rows.Provider.Execute(Visit(expression));
+  public TResult Execute<TResult>(Expression expression) => rows.Provider.Execute<TResult>(Visit(expression));
+  protected override Expression VisitBinary(BinaryExpression node) => node.NodeType == ExpressionType.Equal && node.Left.Type == typeof(byte[])
+    ? Expression.Call(Expression.Constant(StructuralComparisons.StructuralEqualityComparer), "Equals", null, Visit(node.Left), Visit(node.Right)) : base.VisitBinary(node);
 }
 }
 

@@ -29,12 +29,8 @@ public static class NopHost
 
     var types = plugin.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
     foreach (var t in types)
-    {
-      foreach (var consumer in t.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IConsumer<>)))
-        services.AddSingleton(consumer, t);
-      if (typeof(IPlugin).IsAssignableFrom(t))
-        services.AddSingleton(typeof(IPlugin), t);
-    }
+      foreach (var i in t.GetInterfaces().Where(i => i == typeof(IPlugin) || i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IConsumer<>)))
+        services.AddSingleton(i, t);
     var startups = types.Where(typeof(INopStartup).IsAssignableFrom).Select(t => (INopStartup)Activator.CreateInstance(t)).OrderBy(s => s.Order).ToList();
     foreach (var startup in startups)
       startup.ConfigureServices(services, builder.Configuration);
@@ -92,12 +88,12 @@ public class HostController(IServiceProvider services) : Controller
     var root = new AdminMenuItem { SystemName = "Home", ChildNodes = [new() { SystemName = "Help", Title = "Help", Url = "/Admin/Help" }] };
     await services.GetRequiredService<IEventPublisher>().PublishAsync(new AdminMenuCreatedEvent(root));
     static string list(IEnumerable<AdminMenuItem> items) => items.Any(i => i.Visible)
-      ? "<ul>" + string.Concat(items.Where(i => i.Visible).Select(i => $"<li><a href=\"{i.Url}\">{WebUtility.HtmlEncode(i.Title)}</a>{list(i.ChildNodes)}</li>")) + "</ul>" : "";
-    var descriptor = JsonDocument.Parse(System.IO.File.ReadAllText(Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Plugins"), "plugin.json", SearchOption.AllDirectories)[0])).RootElement;
+      ? "<ul>" + string.Concat(items.Where(i => i.Visible).Select(i => $"<li><a href=\"{i.Url}\">{i.Title}</a>{list(i.ChildNodes)}</li>")) + "</ul>" : "";
+    var descriptor = JsonDocument.Parse(System.IO.File.ReadAllText(Directory.GetFiles(AppContext.BaseDirectory, "plugin.json", SearchOption.AllDirectories)[0])).RootElement;
     var action = NopHost.Installed ? "Uninstall" : "Install";
-    return Content($"<html><body><h1>Administration</h1><nav>{list(root.ChildNodes)}</nav><h2>Plugins</h2><table><tr><td>{descriptor.GetProperty("FriendlyName")}</td>"
+    return Content($"<h1>Administration</h1><nav>{list(root.ChildNodes)}</nav><h2>Plugins</h2><table><tr><td>{descriptor.GetProperty("FriendlyName")}</td>"
       + $"<td>{descriptor.GetProperty("Version")}</td><td>{(NopHost.Installed ? $"<a href=\"{Plugin.GetConfigurationPageUrl()}\">Configure</a>" : "")}</td>"
-      + $"<td><form method=\"post\" action=\"/Admin/Plugin/{action}\"><button>{action}</button></form></td></tr></table></body></html>", "text/html", Encoding.UTF8);
+      + $"<td><form method=\"post\" action=\"/Admin/Plugin/{action}\"><button>{action}</button></form></td></tr></table>", "text/html", Encoding.UTF8);
   }
 
   [HttpPost("/Admin/Plugin/{name}")]
@@ -113,7 +109,7 @@ public class HostController(IServiceProvider services) : Controller
   public async Task<IActionResult> Cart(string zone, string prices)
   {
     var cart = new ShoppingCartModel { Items = (prices ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)
-      .Select(p => new ShoppingCartModel.ShoppingCartItemModel { SubTotalValue = decimal.Parse(p, CultureInfo.InvariantCulture) }).ToList() };
+      .Select(p => new ShoppingCartModel.ShoppingCartItemModel { SubTotalValue = decimal.Parse(p) }).ToList() };
     return Plugin is IWidgetPlugin widget && (await widget.GetWidgetZonesAsync()).Contains(zone, StringComparer.OrdinalIgnoreCase)
       ? ViewComponent(widget.GetWidgetViewComponent(zone), new { widgetZone = zone, additionalData = cart })
       : Content("");

@@ -197,11 +197,8 @@ public interface INotificationService { void SuccessNotification(string message,
 /// the admin layout shows HttpContext.Items["nop.notifications"]
 public class NotificationService(IHttpContextAccessor http) : INotificationService
 {
-  public void SuccessNotification(string message, bool encode, int timeout)
-  {
-    var items = http.HttpContext.Items;
-    ((List<string>)(items["nop.notifications"] ??= new List<string>())).Add(message);
-  }
+  public void SuccessNotification(string message, bool encode, int timeout) =>
+    ((List<string>)(http.HttpContext.Items["nop.notifications"] ??= new List<string>())).Add(message);
 }
 }
 
@@ -236,7 +233,7 @@ public interface IUrlRecordService
 public class UrlRecordService : IUrlRecordService
 {
   public async Task<string> GetSeNameAsync<T>(T entity, int? languageId, bool returnDefaultValue, bool ensureTwoPublishedLanguages) where T : BaseEntity =>
-    Regex.Replace((entity.GetType().GetProperty("Name")?.GetValue(entity) as string ?? "").ToLowerInvariant(), "[^a-z0-9]+", "-").Trim('-');
+    Regex.Replace(((string)((dynamic)entity).Name).ToLowerInvariant(), "[^a-z0-9]+", "-").Trim('-');
 }
 }
 

@@ -43,7 +43,7 @@ namespace Nop.Plugin.Zalveren.Utilities.Controllers
         /// </summary>
         /// <param name="term">Search term</param>
         /// <param name="categoryId">Category identifier</param>
-        /// <returns>A task that represents the asynchronous operation; the task result contains the action result</returns>
+        /// <returns>Action result</returns>
         public override async Task<IActionResult> SearchTermAutoComplete(string term, int categoryId)
         {
             var (settings, _) = await new Settings(_storeContext, _settingService).LoadSettingsAsync();
@@ -54,7 +54,6 @@ namespace Nop.Plugin.Zalveren.Utilities.Controllers
             if (string.IsNullOrEmpty(term) || term.Length < _catalogSettings.ProductSearchTermMinimumLength)
                 return Content("");
 
-            //products
             var productNumber = _catalogSettings.ProductSearchAutoCompleteNumberOfProducts > 0 ?
                 _catalogSettings.ProductSearchAutoCompleteNumberOfProducts : 10;
             var store = await _storeContext.GetCurrentStoreAsync();

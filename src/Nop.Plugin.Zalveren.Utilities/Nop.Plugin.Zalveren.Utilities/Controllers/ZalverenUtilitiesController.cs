@@ -399,7 +399,7 @@ namespace Nop.Plugin.Zalveren.Utilities.Controllers
     /// <summary>
     /// Search products
     /// </summary>
-    /// <returns>A task that represents the asynchronous operation; the task result contains the products</returns>
+    /// <returns>Products</returns>
     private async Task<IPagedList<Product>> SearchProductsAsync(int pageIndex, int pageSize, IList<int> categoryIds, IList<int> manufacturerIds,
       int storeId, int vendorId, int warehouseId, ProductType? productType, bool visibleIndividuallyOnly, bool excludeFeaturedProducts,
       decimal? priceMin, decimal? priceMax, int productTagId, string keywords, bool searchDescriptions, bool searchManufacturerPartNumber,
@@ -447,10 +447,8 @@ namespace Nop.Plugin.Zalveren.Utilities.Controllers
           || (searchManufacturerPartNumber && p.ManufacturerPartNumber == keywords)
           || (searchSku && (p.Sku == keywords
             || _productAttributeCombinationRepository.Table.Any(pac => pac.ProductId == p.Id && pac.Sku == keywords)))
-          || (searchProductTags && (from ptm in _productTagMappingRepository.Table
-                                    join pt in _productTagRepository.Table on ptm.ProductTagId equals pt.Id
-                                    where ptm.ProductId == p.Id && pt.Name == keywords
-                                    select pt).Any()));
+          || (searchProductTags && _productTagMappingRepository.Table.Any(ptm => ptm.ProductId == p.Id
+            && _productTagRepository.Table.Any(pt => pt.Id == ptm.ProductTagId && pt.Name == keywords))));
       }
 
       if (categoryIdList.Any())

@@ -39,7 +39,7 @@ namespace Nop.Plugin.Zalveren.Utilities.Factories
         /// Prepares the menu models, appending " (N)" to each category item of the main menu when product counts are on
         /// </summary>
         /// <param name="menuType">Menu type</param>
-        /// <returns>A task that represents the asynchronous operation; the task result contains the menu models</returns>
+        /// <returns>Menu models</returns>
         public override async Task<IList<MenuModel>> PrepareMenuModelsAsync(MenuType menuType)
         {
             var menus = await base.PrepareMenuModelsAsync(menuType);

@@ -41,7 +41,7 @@ namespace Nop.Plugin.Zalveren.Utilities.Factories
         /// </summary>
         /// <param name="searchModel">Search model</param>
         /// <param name="command">Model to get the catalog products</param>
-        /// <returns>A task that represents the asynchronous operation; the task result contains the search products model</returns>
+        /// <returns>Search products model</returns>
         public override async Task<CatalogProductsModel> PrepareSearchProductsModelAsync(SearchModel searchModel, CatalogProductsCommand command)
         {
             var (settings, _) = await new Settings(_storeContext, _settingService).LoadSettingsAsync();

@@ -46,6 +46,7 @@ namespace Zalveren.Utilities.Tests
 
         private static async Task<string> SaveAndOpenAsync(Shop shop, string page, string fields)
         {
+            await Assert.ThrowsAsync<HttpRequestException>(() => shop.GetAsync($"/Admin/ZalverenUtilities/Configure{page}?{fields}"));
             Assert.Contains("The plugin has been saved successfully.", await shop.PostAsync(page, "Configure" + page, fields));
             return await shop.GetAsync("/Admin/ZalverenUtilities/" + page);
         }
@@ -79,8 +80,8 @@ namespace Zalveren.Utilities.Tests
             Assert.Equal("<div class='free-shipping-message'>Spend $14.50 more to qualify for free shipping!</div>", await cart("order_summary_content_before", "20,15.5"));
             Assert.Contains("Congratulations!", await cart("ORDER_SUMMARY_CONTENT_BEFORE", "20,30"));
             Assert.Empty(await cart("order_summary_totals", "20"));
-            var result = await new FreeShippingMessageViewComponent(new ShippingSettings()).InvokeAsync("order_summary_content_before", "not a cart");
-            Assert.Empty(((HtmlContentViewComponentResult)result).EncodedContent.ToString());
+            foreach (var data in new object[] { "not a cart", new Nop.Web.Models.ShoppingCart.ShoppingCartModel() })
+                Assert.Empty(((HtmlContentViewComponentResult)await new FreeShippingMessageViewComponent(new ShippingSettings()).InvokeAsync("order_summary_content_before", data)).EncodedContent.ToString());
 
             await shop.PostAsync("AdvancedSettings", "ConfigureAdvancedSettings", "FreeShippingMessageWidgetZones=order_summary_totals");
             Assert.Contains("Spend $30.00 more", await cart("order_summary_totals", "20"));

@@ -27,7 +27,7 @@ namespace Nop.Plugin.Zalveren.Utilities
             async Task<TPropType> getSettingAsyncByKey<TPropType>(Expression<Func<ZalverenUtilitiesSettings, TPropType>> keySelector) =>
                 await _settingService.GetSettingByKeyAsync<TPropType>(
                     _settingService.GetSettingKey(settings, keySelector),
-                    storeId: storeId ?? 0);
+                    storeId: storeId ?? 0, loadSharedValueIfNotFound: true);
 
             settings.Enabled = await getSettingAsyncByKey(setting => setting.Enabled);
             settings.SearchProductTags = await getSettingAsyncByKey(setting => setting.SearchProductTags);

@@ -31,7 +31,7 @@ namespace Nop.Plugin.Zalveren.Utilities.Components
             {
                 decimal? subtotal = 0;
 
-                if (additionalData is ShoppingCartModel cart)
+                if (additionalData is ShoppingCartModel cart && _shippingSettings.FreeShippingOverXEnabled)
                 {
 
                     string template = "<div class='free-shipping-message'>{0}</div>";

@@ -150,6 +150,7 @@ namespace Nop.Plugin.Zalveren.Utilities.Controllers
       return View("~/Plugins/Zalveren.Utilities/Views/Configure.cshtml", model);
     }
 
+    [HttpPost]
     [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> ConfigureAdvancedSearch(AdvancedSearchModel model)
     {
@@ -177,6 +178,7 @@ namespace Nop.Plugin.Zalveren.Utilities.Controllers
       return View("~/Plugins/Zalveren.Utilities/Views/AdvancedSearch/Configure.cshtml", model);
     }
 
+    [HttpPost]
     [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> ConfigureAdvancedSettings(AdvancedSettingsModel model)
     {

@@ -19,10 +19,10 @@ namespace Nop.Plugin.Zalveren.Utilities.Components
 
         protected readonly ShippingSettings _shippingSettings;
 
-        public FreeShippingMessageViewComponent(ShippingSettings shipping)
+        public FreeShippingMessageViewComponent(ShippingSettings shippingSettings)
         {
 
-            _shippingSettings = shipping;
+            _shippingSettings = shippingSettings;
         }
 
         public async Task<IViewComponentResult> InvokeAsync(string widgetZone, object additionalData)
@@ -38,11 +38,10 @@ namespace Nop.Plugin.Zalveren.Utilities.Components
 
                     subtotal = cart.Items.Sum(i => i.SubTotalValue);
 
-                    if (_shippingSettings.FreeShippingOverXEnabled &&
-                        _shippingSettings.FreeShippingOverXValue <= subtotal)
+                    if (_shippingSettings.FreeShippingOverXValue <= subtotal)
                     {
                         return new HtmlContentViewComponentResult(new HtmlString(string.Format(template,
-                            $"Congratulations! You have qualified for free shipping!")));
+                            "Congratulations! You have qualified for free shipping!")));
                     }
 
 

@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using Nop.Core;
-using Nop.Plugin.Zalveren.Utilities;
 using Nop.Services.Configuration;
 
 namespace Nop.Plugin.Zalveren.Utilities
@@ -27,7 +26,7 @@ namespace Nop.Plugin.Zalveren.Utilities
             async Task<TPropType> getSettingAsyncByKey<TPropType>(Expression<Func<ZalverenUtilitiesSettings, TPropType>> keySelector) =>
                 await _settingService.GetSettingByKeyAsync<TPropType>(
                     _settingService.GetSettingKey(settings, keySelector),
-                    storeId: storeId ?? 0, loadSharedValueIfNotFound: true);
+                    storeId: storeId.Value, loadSharedValueIfNotFound: true);
 
             settings.Enabled = await getSettingAsyncByKey(setting => setting.Enabled);
             settings.SearchProductTags = await getSettingAsyncByKey(setting => setting.SearchProductTags);

@@ -63,8 +63,7 @@ namespace Nop.Plugin.Zalveren.Utilities
             var widgetZones = await _cacheManager.GetAsync(widgetZoneCacheKey, async () =>
             {
                 //get settings
-                var settingsService = new Settings(_storeContext, _settingService);
-                var (settings, _) = await settingsService.LoadSettingsAsync();
+                var (settings, _) = await new Settings(_storeContext, _settingService).LoadSettingsAsync();
 
                 //save settings in cache
                 return settings.FreeShippingMessageWidgetZones;

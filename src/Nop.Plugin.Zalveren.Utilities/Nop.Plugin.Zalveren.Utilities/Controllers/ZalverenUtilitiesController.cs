@@ -307,7 +307,7 @@ namespace Nop.Plugin.Zalveren.Utilities.Controllers
         case "MissingImages":
           noImages = true;
           break;
-      };
+      }
 
       //get products
       var products = await SearchProductsAsync(
@@ -373,7 +373,7 @@ namespace Nop.Plugin.Zalveren.Utilities.Controllers
     private List<int> GetProductIdsWithEmptyPictures()
     {
       var zeroBytes = new byte[] { 0x00 };
-      var productIdsWithoutPictures = _pictureRepository.Table
+      var emptyPictureIds = _pictureRepository.Table
         .Join(_pictureBinaryRepository.Table, p => p.Id, pb => pb.PictureId, (p, pb) => new { p, pb })
         .Where(pictureWithBinary =>
           (pictureWithBinary.pb.BinaryData == null) ||
@@ -381,21 +381,17 @@ namespace Nop.Plugin.Zalveren.Utilities.Controllers
           pictureWithBinary.pb.BinaryData == zeroBytes)
         .Select(pictureWithBinary => pictureWithBinary.p.Id);
 
-      var productIds = _productPictureRepository.Table
-        .Join(productIdsWithoutPictures, pp => pp.PictureId, picId => picId, (pp, picId) => pp.ProductId)
+      return _productPictureRepository.Table
+        .Join(emptyPictureIds, pp => pp.PictureId, picId => picId, (pp, picId) => pp.ProductId)
         .Distinct().ToList();
-
-      return productIds;
     }
 
     private List<int> GetProductIdsWithNoPictures()
     {
-      var productIds = _productRepository.Table
+      return _productRepository.Table
         .Where(p => !_productPictureRepository.Table.Any(pp => pp.ProductId == p.Id))
         .Select(p => p.Id)
         .Distinct().ToList();
-
-      return productIds;
     }
 
     /// <summary>
@@ -494,10 +490,7 @@ namespace Nop.Plugin.Zalveren.Utilities.Controllers
     private async Task<(ZalverenUtilitiesSettings, int)> LoadSettingsAsync()
     {
       //load settings for a chosen store scope
-      var settingsService = new Settings(_storeContext, _settingService);
-      var (settings, storeId) = await settingsService.LoadSettingsAsync();
-
-      return (settings, storeId);
+      return await new Settings(_storeContext, _settingService).LoadSettingsAsync();
     }
 
     private async Task SaveSettingAsync<TPropType>(ZalverenUtilitiesSettings settings,
